@@ -938,15 +938,18 @@ public class PlayerController : MonoBehaviour
         // Check for empty ammo
         if (runData != null && runData.currentAmmo <= 0)
         {
-            // With both magazine and reserve empty, the knife is equipped if present; otherwise an
-            // empty click starts a reload.
+            // With both magazine and reserve empty, the knife is equipped if present and the shot
+            // goes on as a knife swing; otherwise an empty click starts a reload.
             if (runData.reserveAmmo <= 0 && weaponController != null && weaponController.HasWeaponNamed("Knife"))
             {
                 weaponController.TryEquipWeaponNamed("Knife");
             }
-            else if (!isReloading)
-                StartCoroutine(ReloadRoutine());
-            return;
+            else
+            {
+                if (!isReloading)
+                    StartCoroutine(ReloadRoutine());
+                return;
+            }
         }
         Camera fireCam = cam != null ? cam : Camera.main;
         if (fireCam == null) return;
