@@ -105,6 +105,9 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public float dopplerLevel { get; set; } = 1f;
+        public bool bypassEffects { get; set; }
+        public bool bypassListenerEffects { get; set; }
+        public bool bypassReverbZones { get; set; }
 
         // True from Play until the clip's length has passed in unscaled time; a looping source plays on.
         public bool isPlaying => playing && clip != null && (loop || Time.unscaledTime - playStart < clip.length);

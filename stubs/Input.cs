@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: keyboard, mouse, PlayerInput, legacy Input and the host's input side. Plain holders, written from the game's callers.
 using System.Collections.Generic;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
