@@ -619,7 +619,7 @@ namespace UnityEngine
         {
             if (f.IsStatic || f.IsLiteral || IsEngineBookkeeping(f)) return false;
             if (f.DeclaringType.Assembly == typeof(Object).Assembly) return true;
-            if (f.IsInitOnly || f.IsNotSerialized) return false;
+            if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 
@@ -638,7 +638,7 @@ namespace UnityEngine
                 if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(target) != null) continue;
                 Type t = f.FieldType;
                 if (t.IsClass && !t.IsAbstract && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !t.IsArray
-                    && (t.IsSerializable || typeof(Events.UnityEventBase).IsAssignableFrom(t)) && t.GetConstructor(Type.EmptyTypes) != null)
+                    && ((t.Attributes & TypeAttributes.Serializable) != 0 || typeof(Events.UnityEventBase).IsAssignableFrom(t)) && t.GetConstructor(Type.EmptyTypes) != null)
                     f.SetValue(target, Activator.CreateInstance(t));
             }
         }
