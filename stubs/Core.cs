@@ -738,6 +738,8 @@ namespace UnityEngine
         private static readonly List<(Object target, float due)> pendingDestroys = new List<(Object, float)>();
         private static string pendingScene;
         private static float fixedTimeOwed;
+        private static double realSeconds;
+        private static double gameSeconds;
         private static bool initialized;
 
         /// <summary>Where Debug.Log writes its lines.</summary>
@@ -782,9 +784,12 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.unscaledDeltaTime = FrameSeconds;
-            Time.unscaledTime += FrameSeconds;
             float scaled = FrameSeconds * Time.timeScale;
-            Time.time += scaled;
+            // Kept in double so sixty frames make one second exactly, not nearly.
+            realSeconds += 1.0 / 60.0;
+            gameSeconds += scaled;
+            Time.unscaledTime = (float)realSeconds;
+            Time.time = (float)gameSeconds;
 
             Messages.StartPending();
 
@@ -820,6 +825,7 @@ namespace UnityEngine
             pendingDestroys.Clear();
             pendingScene = null;
             fixedTimeOwed = 0f;
+            realSeconds = gameSeconds = 0.0;
             initialized = false;
             ranInitializers.Clear();
             QuitRequested = false;
