@@ -235,8 +235,8 @@ namespace UnityEngine
             Mouse.current.delta.Set(new Vector2(dx, dy));
         }
 
-        // Clicks the enabled, interactable Button on the active object of that name: the next frame
-        // sees the pointer over the UI and the left button down for one frame; onClick runs now.
+        // Clicks the enabled, interactable Button on the active object of that name: one frame runs
+        // with the pointer over the UI and the left button down, then onClick runs on the release.
         public static bool Click(string objectName)
         {
             Button button = null;
@@ -259,6 +259,7 @@ namespace UnityEngine
             }
             InputState.uiClickFrame = Time.frameCount + 1;
             Mouse.current.leftButton.Set(true, 1);
+            Step();
             button.onClick.Invoke();
             return true;
         }

@@ -23,16 +23,12 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
     }
 
     public class Collision
     {
-        internal Collision(Collider other) { collider = other; }
-        public Collider collider { get; }
-        public GameObject gameObject => collider.gameObject;
     }
 
     public class Rigidbody : Component
@@ -101,8 +97,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
 
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-
-        public Bounds bounds => WorldBounds();
 
         internal virtual bool LocalBox(out Vector3 center, out Vector3 size)
         {
@@ -360,7 +354,7 @@ namespace UnityEngine
                 Vector3 n;
                 if (!c.Ray(origin, d, out dist, out n) || dist > maxDistance || (found && dist >= hitInfo.distance)) continue;
                 found = true;
-                hitInfo = new RaycastHit { point = origin + d * dist, normal = n, distance = dist, collider = c };
+                hitInfo = new RaycastHit { point = origin + d * dist, distance = dist, collider = c };
             }
             return found;
         }
@@ -447,7 +441,7 @@ namespace UnityEngine
         private static void Send(Collider self, Collider other, bool trigger)
         {
             string message = trigger ? "OnTriggerEnter" : "OnCollisionEnter";
-            object arg = trigger ? (object)other : new Collision(other);
+            object arg = trigger ? (object)other : new Collision();
             GameObject go = self.gameObject;
             go.SendToBehaviours(message, arg);
             Rigidbody rb = self.attachedRigidbody;

@@ -36,7 +36,8 @@ namespace UnityEngine
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         private readonly HashSet<string> keywords = new HashSet<string>();
 
-        public Shader shader { get; set; }
+        private readonly Shader shader;
+
         public int renderQueue { get; set; } = 2000;
 
         public Material(Shader shader)
@@ -125,13 +126,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = "" };
+            return new Sprite { name = "" };
         }
     }
 
@@ -183,20 +180,12 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
     }
 
     public class Renderer : Component
     {
         private Material shared;
         internal MaterialPropertyBlock propertyBlock;
-
-        public bool enabled { get; set; } = true;
 
         public Material sharedMaterial
         {
@@ -341,10 +330,10 @@ namespace UnityEngine
     {
         public struct MinMaxCurve
         {
-            public float constantMin;
-            public float constantMax;
-            public AnimationCurve curve;
-            public float curveMultiplier;
+            private float constantMin;
+            private float constantMax;
+            private AnimationCurve curve;
+            private float curveMultiplier;
 
             public MinMaxCurve(float constant)
             {
@@ -368,16 +357,14 @@ namespace UnityEngine
                 curveMultiplier = multiplier;
             }
 
-            public float constant => constantMax;
-
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct MinMaxGradient
         {
-            public Color colorMin;
-            public Color colorMax;
-            public Gradient gradient;
+            private Color colorMin;
+            private Color colorMax;
+            private Gradient gradient;
 
             public MinMaxGradient(Color color)
             {
@@ -398,8 +385,6 @@ namespace UnityEngine
                 this.gradient = gradient;
             }
 
-            public Color color => colorMax;
-
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
 
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
@@ -407,8 +392,8 @@ namespace UnityEngine
 
         public struct Burst
         {
-            public float time;
-            public MinMaxCurve count;
+            private float time;
+            private MinMaxCurve count;
 
             public Burst(float time, short count)
             {
@@ -434,17 +419,13 @@ namespace UnityEngine
         {
             private Burst[] bursts = new Burst[0];
 
-            public bool enabled = true;
             public MinMaxCurve rateOverTime = 10f;
-
-            public int burstCount => bursts.Length;
 
             public void SetBursts(Burst[] bursts) => this.bursts = (Burst[])bursts.Clone();
         }
 
         public class ShapeModule
         {
-            public bool enabled = true;
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
             public float radius = 1f;
             public float angle = 25f;
@@ -494,32 +475,18 @@ namespace UnityEngine
         public RotationOverLifetimeModule rotationOverLifetime => rotationModule;
         public NoiseModule noise => noiseModule;
 
-        // A new system plays on awake, as Unity's default does.
-        public bool isPlaying { get; private set; } = true;
-
         internal override void OnAdded()
         {
             if (gameObject.GetComponent<ParticleSystemRenderer>() == null) gameObject.AddComponent<ParticleSystemRenderer>();
         }
 
+        // Nothing is simulated: playing and stopping change nothing here.
         public void Play(bool withChildren = true)
         {
-            SetPlaying(true, withChildren);
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
-            SetPlaying(false, withChildren);
-        }
-
-        private void SetPlaying(bool playing, bool withChildren)
-        {
-            if (!withChildren)
-            {
-                isPlaying = playing;
-                return;
-            }
-            foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true)) ps.isPlaying = playing;
         }
     }
 
@@ -543,12 +510,6 @@ namespace UnityEngine
 
     public class Animation : Behaviour
     {
-        public bool isPlaying { get; private set; }
-
-        public bool Play()
-        {
-            isPlaying = true;
-            return true;
-        }
+        public bool Play() => true;
     }
 }

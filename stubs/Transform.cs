@@ -66,12 +66,6 @@ namespace UnityEngine
             return Vector3.Scale(Inverse(localScl), Quaternion.Inverse(localRot) * (inParent - localPos));
         }
 
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 inParent = localRot * Vector3.Scale(localScl, vector);
-            return parentTransform == null ? inParent : parentTransform.TransformVector(inParent);
-        }
-
         public Vector3 InverseTransformVector(Vector3 vector)
         {
             Vector3 inParent = parentTransform == null ? vector : parentTransform.InverseTransformVector(vector);
@@ -79,7 +73,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         private static Vector3 Inverse(Vector3 scale) =>
             new Vector3(scale.x == 0f ? 0f : 1f / scale.x, scale.y == 0f ? 0f : 1f / scale.y, scale.z == 0f ? 0f : 1f / scale.z);
