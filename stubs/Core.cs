@@ -839,7 +839,7 @@ namespace UnityEngine
             {
                 if (due > Time.time) continue;
                 pendingDestroys.Remove((target, due));
-                DestroyImmediateAny(target);
+                Object.DestroyImmediate(target);
             }
             if (pendingScene != null)
             {
@@ -848,8 +848,6 @@ namespace UnityEngine
                 LoadNow(scene);
             }
         }
-
-        private static void DestroyImmediateAny(Object target) => Object.DestroyImmediate(target);
 
         private static void LoadNow(string scene)
         {
