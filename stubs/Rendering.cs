@@ -481,12 +481,17 @@ namespace UnityEngine
         }
 
         // Nothing is simulated: playing and stopping change nothing here.
+        // Plays from the start, as Unity's play-on-awake does; nothing is simulated.
+        internal bool playing = true;
+
         public void Play(bool withChildren = true)
         {
+            playing = true;
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
+            playing = false;
         }
     }
 
