@@ -81,6 +81,8 @@ public class GameManager : MonoBehaviour
         // Ignores repeat calls while the message, fade or delay runs. OnSceneLoaded clears the
         // flag.
         if (roundCompleteInProgress) return;
+        // A player who died with the round's last enemy has ended the run, until Restart.
+        if (GameOverScreen.Instance != null && GameOverScreen.Instance.IsShowing) return;
 
         roundCompleteInProgress = true;
         AudioManager.Play(AudioManager.SFX.Victory);

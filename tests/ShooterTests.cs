@@ -172,11 +172,16 @@ public class ShooterTests
         Assert.True(Play.Until(() => !enemies[0].gameObject.activeSelf, 1f));
         Assert.Equal(2, run.playerHealth);
 
+        // The last heart goes to the round's last zombie: the run ends there, with no round completion.
         run.playerHealth = 1;
         run.score = 300;
+        foreach (EnemyController e in enemies.Skip(2)) ObjectPooler.GetPool("Enemy").ReturnToPool(e.gameObject);
         enemies[1].transform.position = new Vector3(0f, 0f, 2f);
         Assert.True(Play.Until(() => GameOverScreen.Instance.IsShowing, 1f));
         Assert.Contains("Score 300", Play.Texts());
+        Play.Seconds(6f);
+        Assert.True(InScene("ShooterScene"));
+        Assert.DoesNotContain("ROUND 1 COMPLETE", Play.Texts());
 
         Play.Press("escape");
         Assert.Equal(0f, Time.timeScale);
