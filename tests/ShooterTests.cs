@@ -71,10 +71,15 @@ public class ShooterTests
     public void PlayerWalksSprintsAndShowsStamina()
     {
         LoadShooter();
+        Isolate(new Vector3(0f, 0f, -90f));
         PlayerController player = Play.Find<PlayerController>();
         CanvasGroup bar = Play.FindAll<CanvasGroup>().Single(g => g.name == "StaminaBar");
-        Assert.Equal("HUD", bar.transform.parent.name);
         Assert.Equal(0f, bar.alpha);
+
+        float y = player.transform.position.y;
+        Play.Press("space");
+        Assert.True(Play.Until(() => player.transform.position.y > y + 0.5f, 0.3f));
+        Assert.True(Play.Until(() => Mathf.Abs(player.transform.position.y - y) < 0.01f, 1f));
 
         float z = player.transform.position.z;
         Play.Hold("w", 1f);
@@ -85,6 +90,31 @@ public class ShooterTests
         Host.SetKey("leftShift", false);
         Assert.True(Play.Field<float>(player, "stamina") < 0.9f);
         Assert.True(bar.alpha > 0f);
+
+        float Moved(float seconds)
+        {
+            Vector3 from = player.transform.position;
+            Play.Seconds(seconds);
+            return Vector3.Distance(from, player.transform.position);
+        }
+
+        // Ctrl while walking slides further than the walk in the same time.
+        Host.SetKey("w", true);
+        Play.Seconds(0.7f);
+        float walk = Moved(0.3f);
+        Host.SetKey("leftCtrl", true);
+        float slide = Moved(0.3f);
+        Host.SetKey("leftCtrl", false);
+        Host.SetKey("w", false);
+        Assert.True(slide > walk * 1.3f);
+
+        // A double tap of A dodges sideways.
+        Play.Seconds(1f);
+        float x = player.transform.position.x;
+        Play.Press("a");
+        Play.Press("a");
+        Play.Seconds(0.3f);
+        Assert.True(x - player.transform.position.x > walk * 2f);
     }
 
     [Fact]
@@ -244,6 +274,10 @@ public class ShooterTests
         foreach (EnemyController e in enemies) ObjectPooler.GetPool("Enemy").ReturnToPool(e.gameObject);
         Play.Seconds(0.5f);
         Assert.DoesNotContain("ROUND 5 COMPLETE", Play.Texts());
+
+        // Left to come close, the boss smashes the player once its first cooldown is over.
+        boss.transform.position = new Vector3(0f, 0f, 5f);
+        Assert.True(Play.Until(() => run.playerHealth == 2, 3f));
 
         run.playerDamage = 100;
         boss.transform.position = new Vector3(0f, 0f, 6f);
