@@ -7,23 +7,16 @@ using UnityEngine;
 /// </summary>
 public class ProceduralForestAmbience : MonoBehaviour
 {
-    [Header("Clip")]
-    [SerializeField] private int sampleRate = 22050;
-    [SerializeField] private float loopSeconds = 6f;
-    [Tooltip("Fixed seed, so the menu sounds the same every time.")]
-    [SerializeField] private int seed = 7919;
-
-    [Header("Wind")]
-    [Tooltip("Cutoff of the low-pass that turns white noise into a soft rush.")]
-    [SerializeField] private float windCutoffHz = 400f;
-    [SerializeField] private float windPeak = 0.5f;
-
-    [Header("Birds")]
-    [SerializeField] private int chirpCount = 4;
-    [SerializeField] private float chirpLevel = 0.25f;
-
-    [Header("Playback")]
-    [SerializeField] private float volume = 0.3f;
+    private const int SampleRate = 22050;
+    private const float LoopSeconds = 6f;
+    /// <summary>Fixed seed, so the menu sounds the same every time.</summary>
+    private const int Seed = 7919;
+    /// <summary>Cutoff of the low-pass that turns white noise into a soft rush.</summary>
+    private const float WindCutoffHz = 400f;
+    private const float WindPeak = 0.5f;
+    private const int ChirpCount = 4;
+    private const float ChirpLevel = 0.25f;
+    private const float Volume = 0.3f;
 
     private AudioSource source;
     private AudioClip clip;
@@ -38,7 +31,7 @@ public class ProceduralForestAmbience : MonoBehaviour
         source.playOnAwake = false;
         source.clip = clip;
         source.loop = true;
-        source.volume = volume;
+        source.volume = Volume;
         source.spatialBlend = 0f;
         source.Play();
     }
@@ -47,14 +40,14 @@ public class ProceduralForestAmbience : MonoBehaviour
     {
         // A seeded System.Random leaves UnityEngine.Random's state alone (the menu's zombie timing
         // uses it).
-        var rng = new System.Random(seed);
-        int n = Mathf.RoundToInt(sampleRate * loopSeconds);
+        var rng = new System.Random(Seed);
+        int n = Mathf.RoundToInt(SampleRate * LoopSeconds);
         // The last quarter second of noise past the end is blended into the start, so the loop
         // has no click at its seam.
-        int blend = sampleRate / 4;
+        int blend = SampleRate / 4;
 
         float[] wind = new float[n + blend];
-        float a = 1f - Mathf.Exp(-2f * Mathf.PI * windCutoffHz / sampleRate);
+        float a = 1f - Mathf.Exp(-2f * Mathf.PI * WindCutoffHz / SampleRate);
         float lp1 = 0f;
         float lp2 = 0f;
         float peak = 0f;
@@ -67,7 +60,7 @@ public class ProceduralForestAmbience : MonoBehaviour
             wind[i] = lp2;
             peak = Mathf.Max(peak, Mathf.Abs(lp2));
         }
-        float scale = peak > 0f ? windPeak / peak : 0f;
+        float scale = peak > 0f ? WindPeak / peak : 0f;
 
         float[] data = new float[n];
         for (int i = 0; i < n; i++)
@@ -86,7 +79,7 @@ public class ProceduralForestAmbience : MonoBehaviour
             data[i] = w * scale * gust;
         }
 
-        for (int c = 0; c < chirpCount; c++)
+        for (int c = 0; c < ChirpCount; c++)
         {
             AddChirps(data, rng);
         }
@@ -96,7 +89,7 @@ public class ProceduralForestAmbience : MonoBehaviour
             data[i] = Mathf.Clamp(data[i], -1f, 1f);
         }
 
-        AudioClip result = AudioClip.Create("ProceduralForest", n, 1, sampleRate, false);
+        AudioClip result = AudioClip.Create("ProceduralForest", n, 1, SampleRate, false);
         result.SetData(data, 0);
         return result;
     }
@@ -104,8 +97,8 @@ public class ProceduralForestAmbience : MonoBehaviour
     /// <summary>One bird call: one to three short pitch sweeps in a row, placed inside the loop.</summary>
     private void AddChirps(float[] data, System.Random rng)
     {
-        int length = Mathf.RoundToInt(sampleRate * (0.06f + 0.08f * (float)rng.NextDouble()));
-        int gap = Mathf.RoundToInt(sampleRate * 0.05f);
+        int length = Mathf.RoundToInt(SampleRate * (0.06f + 0.08f * (float)rng.NextDouble()));
+        int gap = Mathf.RoundToInt(SampleRate * 0.05f);
         int repeats = rng.Next(1, 4);
         int span = repeats * (length + gap);
         if (span >= data.Length) { return; }
@@ -128,12 +121,12 @@ public class ProceduralForestAmbience : MonoBehaviour
             for (int j = 0; j < length; j++)
             {
                 float t = (float)j / length;
-                phase += 2f * Mathf.PI * Mathf.Lerp(fromHz, toHz, t) / sampleRate;
+                phase += 2f * Mathf.PI * Mathf.Lerp(fromHz, toHz, t) / SampleRate;
                 // Keeps the phase small so float precision holds over the sweep.
                 if (phase > 2f * Mathf.PI) { phase -= 2f * Mathf.PI; }
                 // A squared sine envelope starts and ends at zero, so each chirp has no click.
                 float env = Mathf.Sin(Mathf.PI * t);
-                data[offset + j] += chirpLevel * env * env * Mathf.Sin(phase);
+                data[offset + j] += ChirpLevel * env * env * Mathf.Sin(phase);
             }
         }
     }

@@ -41,8 +41,6 @@ public class SummaryScreen : MonoBehaviour
 
     public void Show()
     {
-        Cursor.lockState = CursorLockMode.None;
-        Cursor.visible = true;
         if (label != null) { label.text = BuildSummary(); }
         if (panel != null) { panel.SetActive(true); }
     }

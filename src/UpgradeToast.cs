@@ -9,15 +9,13 @@ using UnityEngine.UI;
 /// </summary>
 public class UpgradeToast : MonoBehaviour
 {
-    [Header("Look")]
-    [Tooltip("Above the HUD and the shop panel, below TransitionManager's fade (200).")]
-    [SerializeField] private int sortingOrder = 150;
-    [SerializeField] private float fontSize = 40f;
-    [SerializeField] private Color textColor = new Color(0.55f, 1f, 0.45f, 1f);
-
-    [Header("Timing")]
-    [Tooltip("Seconds at the end of the toast over which the text fades out.")]
-    [SerializeField] private float fadeOutTime = 0.5f;
+    /// <summary>Above the HUD and the shop panel, below TransitionManager's fade (200).</summary>
+    private const int SortingOrder = 150;
+    private const float FontSize = 40f;
+    /// <summary>Seconds at the end of the toast over which the text fades out.</summary>
+    private const float FadeOutTime = 0.5f;
+    // A Color cannot be const; readonly keeps it fixed all the same.
+    private static readonly Color TextColor = new Color(0.55f, 1f, 0.45f, 1f);
 
     /// <summary>The newest toast replaces the one on screen, so quick purchases do not stack on one spot.</summary>
     private static UpgradeToast current;
@@ -53,7 +51,7 @@ public class UpgradeToast : MonoBehaviour
         elapsed += Time.unscaledDeltaTime;
 
         // The fade never takes longer than the toast itself.
-        float fade = Mathf.Min(fadeOutTime, duration);
+        float fade = Mathf.Min(FadeOutTime, duration);
         float fadeStart = duration - fade;
         if (fade > 0f && elapsed > fadeStart)
         {
@@ -75,7 +73,7 @@ public class UpgradeToast : MonoBehaviour
         canvasGo.transform.SetParent(transform);
         Canvas canvas = canvasGo.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-        canvas.sortingOrder = sortingOrder;
+        canvas.sortingOrder = SortingOrder;
         canvasGo.AddComponent<CanvasScaler>();
         // No GraphicRaycaster: the toast must not catch clicks meant for the shop buttons beneath.
 
@@ -83,9 +81,9 @@ public class UpgradeToast : MonoBehaviour
         labelGo.transform.SetParent(canvasGo.transform, false);
         label = labelGo.AddComponent<TextMeshProUGUI>();
         label.text = message;
-        label.fontSize = fontSize;
+        label.fontSize = FontSize;
         label.fontStyle = FontStyles.Bold;
-        label.color = textColor;
+        label.color = TextColor;
         label.alignment = TextAlignmentOptions.Center;
         label.enableWordWrapping = false;
         label.raycastTarget = false;

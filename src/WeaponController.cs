@@ -65,17 +65,6 @@ public class WeaponController : MonoBehaviour
         Equip(index);
     }
 
-    private void OnDisable()
-    {
-        // A disabled mount stops its coroutine, so the dip would otherwise stay half done.
-        if (reloadRoutine != null)
-        {
-            StopCoroutine(reloadRoutine);
-            reloadRoutine = null;
-            transform.localPosition = reloadStartPosition;
-        }
-    }
-
     // === SWITCHING ===
 
     /// <summary>Equips the next unlocked weapon, wrapping around.</summary>
@@ -228,7 +217,7 @@ public class WeaponController : MonoBehaviour
 
         projectile.transform.position = transform.position + direction * muzzleOffset;
         projectile.transform.rotation = Quaternion.LookRotation(direction);
-        projectile.transform.localScale = Vector3.one * (runData != null ? runData.bulletSizeMultiplier : 1f);
+        projectile.transform.localScale = pool.objectToPool.transform.localScale * (runData != null ? runData.bulletSizeMultiplier : 1f);
         projectile.SetActive(true);
 
         Rigidbody rb = projectile.GetComponent<Rigidbody>();

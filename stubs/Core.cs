@@ -26,7 +26,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name;
 
         public static void Destroy(Object obj, float t = 0f)
         {
@@ -90,10 +89,10 @@ namespace UnityEngine
         }
     }
 
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-    public enum Space { World, Self }
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum FindObjectsSortMode { None }
+    public enum PrimitiveType { Sphere, Cylinder, Cube, Plane }
+    public enum Space { Self }
+    public enum CursorLockMode { None, Locked }
 
     public class ScriptableObject : Object
     {
@@ -681,7 +680,7 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     }
 
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, SubsystemRegistration }
+    public enum RuntimeInitializeLoadType { SubsystemRegistration }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
@@ -898,7 +897,7 @@ namespace UnityEngine.SceneManagement
 {
     using UnityEngine.Events;
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {

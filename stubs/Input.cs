@@ -179,7 +179,7 @@ namespace UnityEngine.InputSystem.UI
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, C = 99, X = 120, Z = 122 }
+    public enum KeyCode { C = 99, X = 120, Z = 122 }
 
     // Legacy input, reading the same keyboard as the Input System.
     public static class Input

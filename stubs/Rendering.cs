@@ -6,9 +6,7 @@ namespace UnityEngine.Rendering
     public enum AmbientMode
     {
         Skybox = 0,
-        Trilight = 1,
-        Flat = 3,
-        Custom = 4
+        Flat = 3
     }
 }
 
@@ -239,7 +237,6 @@ namespace UnityEngine
 
     public enum LightType
     {
-        Spot = 0,
         Directional = 1,
         Point = 2
     }
@@ -255,9 +252,7 @@ namespace UnityEngine
     public enum CameraClearFlags
     {
         Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        SolidColor = 2
     }
 
     public class Camera : Behaviour
@@ -285,7 +280,6 @@ namespace UnityEngine
     public enum FogMode
     {
         Linear = 1,
-        Exponential = 2,
         ExponentialSquared = 3
     }
 

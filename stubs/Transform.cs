@@ -79,14 +79,13 @@ namespace UnityEngine
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
         {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+            position += TransformDirection(translation);
         }
 
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
         {
             Quaternion turn = Quaternion.Euler(xAngle, yAngle, zAngle);
-            if (relativeTo == Space.Self) localRot = localRot * turn;
-            else rotation = turn * rotation;
+            localRot = localRot * turn;
         }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);

@@ -3,7 +3,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
 
     public enum TextAnchor { UpperLeft, MiddleCenter = 4 }
 
@@ -34,7 +34,7 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : Behaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
+        public enum ScaleMode { ScaleWithScreenSize }
 
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
@@ -61,9 +61,9 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Filled }
 
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum FillMethod { Horizontal, Radial360 }
 
         public Sprite sprite;
         public Type type;
