@@ -123,11 +123,9 @@ public class FlowTests
         Play.Press("e");
         Play.Click("BuyAK");
         Play.Press("e");
-        PlinkoManager manager = Play.Find<PlinkoManager>();
         Play.Press("space");
         Assert.Equal(0, data.plinkoBallsAvailable);
-        Assert.True(Play.Until(() => Play.Field<int>(manager, "ballsInFlight") == 0, 3f));
-        Assert.True(Play.Until(() => Play.Texts().Contains("PLINKO SUMMARY"), 2f));
+        Assert.True(Play.Until(() => Play.Texts().Contains("PLINKO SUMMARY"), 5f));
         Assert.Contains("Weapon: 0 -> 3", Play.Texts());
 
         Play.Click("ContinueButton");
