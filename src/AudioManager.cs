@@ -177,6 +177,6 @@ public class AudioManager : MonoBehaviour
         source.pitch = pitchVariance > 0f ? 1f + UnityEngine.Random.Range(-pitchVariance, pitchVariance) : 1f;
         source.Play();
 
-        UnityEngine.Object.Destroy(tempGO, clip.length + 0.1f);
+        UnityEngine.Object.Destroy(tempGO, clip.length / Mathf.Max(0.01f, source.pitch) + 0.1f);
     }
 }

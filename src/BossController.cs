@@ -676,6 +676,7 @@ public class BossController : MonoBehaviour
         ren.material.SetColor("_BaseColor", new Color(0.6f, 0.4f, 0.3f, 1f));
 
         Destroy(vfx, 2f);
+        Destroy(ren.material, 2f);
     }
 
     private void SpawnSlamShockwave(Vector3 pos)
@@ -706,6 +707,7 @@ public class BossController : MonoBehaviour
         ren.material.SetColor("_BaseColor", new Color(1f, 0.4f, 0.15f, 1f));
 
         Destroy(vfx, 3f);
+        Destroy(ren.material, 3f);
     }
 
     // ═══════════════════════════════════════════════════════════════════
@@ -726,6 +728,8 @@ public class BossController : MonoBehaviour
         if (currentHealth <= 0)
         {
             isDead = true;
+            // A slam, smash or spike still winding up must not hit or move the dead boss.
+            StopAllCoroutines();
             StartCoroutine(DeathRoutine());
             // True is returned only on the hit that crosses zero. Later hits return false through
             // the isDead check.

@@ -19,6 +19,7 @@ public class BossSpike : MonoBehaviour
     private RunData runData;
     private float timeRemaining;
     private bool hasHit;
+    private Material runtimeMaterial;
 
     /// <summary>Configure and start drifting along the given direction.</summary>
     public void Launch(Vector3 dir, int dmg, RunData data)
@@ -46,7 +47,7 @@ public class BossSpike : MonoBehaviour
             var r = prim.GetComponent<Renderer>();
             if (r != null)
             {
-                var m = new Material(Shader.Find("Universal Render Pipeline/Lit"));
+                var m = runtimeMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"));
                 m.color = new Color(0.3f, 0.2f, 0.15f);
                 r.sharedMaterial = m;
             }
@@ -95,5 +96,11 @@ public class BossSpike : MonoBehaviour
         }
         timeRemaining -= Time.deltaTime;
         if (timeRemaining <= 0f) Destroy(gameObject);
+    }
+
+    private void OnDestroy()
+    {
+        // The material made for a prefab without a Renderer is the spike's own.
+        if (runtimeMaterial != null) Destroy(runtimeMaterial);
     }
 }

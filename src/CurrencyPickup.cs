@@ -18,6 +18,8 @@ public class CurrencyPickup : MonoBehaviour
 
     private float lifetime;
     private Rigidbody rb;
+    // Destroy waits for the frame's end, so a second player collider in the same step is ignored.
+    private bool consumed;
     private const float Lifetime = 15f;
     private const float RotateSpeed = 90f;
 
@@ -91,7 +93,8 @@ public class CurrencyPickup : MonoBehaviour
         // The tag, or a PlayerController on the collider or a parent, counts as the player, so
         // child colliders of the player also collect.
         bool hit = other.CompareTag("Player") || other.GetComponentInParent<PlayerController>() != null || other.GetComponent<PlayerController>() != null;
-        if (!hit) return;
+        if (!hit || consumed) return;
+        consumed = true;
         // With no RunData the pickup is still consumed and still plays its sound, but adds
         // nothing.
         runData?.AddCurrency(currencyAmount);

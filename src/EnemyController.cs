@@ -122,7 +122,9 @@ public class EnemyController : MonoBehaviour
         hasDealtDamageThisActivation = false;
 
         if (hitboxCollider == null)
-            hitboxCollider = GetComponent<BoxCollider>() ?? gameObject.AddComponent<BoxCollider>();
+            hitboxCollider = GetComponent<BoxCollider>();
+        if (hitboxCollider == null)
+            hitboxCollider = gameObject.AddComponent<BoxCollider>();
         hitboxCollider.enabled   = true;
         hitboxCollider.isTrigger = false;
 
@@ -301,7 +303,9 @@ public class EnemyController : MonoBehaviour
     private void SetupHitbox()
     {
         if (hitboxCollider == null)
-            hitboxCollider = GetComponent<BoxCollider>() ?? gameObject.AddComponent<BoxCollider>();
+            hitboxCollider = GetComponent<BoxCollider>();
+        if (hitboxCollider == null)
+            hitboxCollider = gameObject.AddComponent<BoxCollider>();
 
         hitboxCollider.isTrigger = false;
 
@@ -564,6 +568,8 @@ public class EnemyController : MonoBehaviour
     private void SpawnHeadExplosion()
     {
         float modelScale = enemyData != null ? enemyData.modelScale : 1f;
+        if ((activeModifiers & Modifier.Health) != 0)
+            modelScale += HealthModifierScaleBonus;
         Vector3 headPos = transform.position + Vector3.up * 1.8f * modelScale;
         
         // Create a dark red pixel texture
@@ -623,6 +629,8 @@ public class EnemyController : MonoBehaviour
         psRenderer.material = bloodMat;
         
         Destroy(bloodObj, 2f);
+        Destroy(bloodMat, 2f);
+        Destroy(bloodTex, 2f);
 
         // Also spawn a small blood explosion at head
         GameObject vfxPrefab = Resources.Load<GameObject>("BloodExplosion");
@@ -715,6 +723,7 @@ public class EnemyController : MonoBehaviour
     {
         yield return new WaitForSeconds(hitFlashDuration);
         RestoreRenderersColor();
+        ApplyModifierTint();
         hitFlashCoroutine = null;
     }
 

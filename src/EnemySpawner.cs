@@ -104,8 +104,8 @@ public class EnemySpawner : MonoBehaviour
         // below the requested count.
         enemiesToSpawnThisRound = plannedSpawns;
 
-        // If enemies failed to spawn, avoid stalling the round.
-        if (enemiesAlive <= 0)
+        // If enemies failed to spawn, avoid stalling the round; a spawned boss still has to die.
+        if (enemiesAlive <= 0 && activeBoss == null)
         {
             // Clearing roundActive makes OnEnemyDefeated ignore any later kills this round.
             roundActive = false;

@@ -23,6 +23,8 @@ public class HealthPickup : MonoBehaviour
 
     private float lifetime;
     private Rigidbody rb;
+    // Destroy waits for the frame's end, so a second player collider in the same step is ignored.
+    private bool consumed;
 
     /// <summary>
     /// Runs on every enable, so an existing Rigidbody or collider is reconfigured rather than
@@ -94,9 +96,10 @@ public class HealthPickup : MonoBehaviour
         bool isPlayer = other.CompareTag("Player")
             || other.GetComponentInParent<PlayerController>() != null
             || other.GetComponent<PlayerController>() != null;
-        if (!isPlayer) return;
+        if (!isPlayer || consumed) return;
         // At full health the pickup is not consumed and stays in place.
         if (runData.playerHealth >= runData.playerMaxHealth) return;
+        consumed = true;
 
         // For example, 2 of 3 hearts healed by 1 gives 3, and a larger heal still stops at 3.
         runData.playerHealth = Mathf.Min(runData.playerHealth + healAmount, runData.playerMaxHealth);

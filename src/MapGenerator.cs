@@ -183,7 +183,7 @@ public class MapGenerator : MonoBehaviour
             float scale = UnityEngine.Random.Range(group.scaleRange.x, group.scaleRange.y);
             // Border props never have their colliders removed; they always go through
             // EnsureColliders.
-            SpawnProp(group.prefabs, pos, group.yOffset, scale);
+            SpawnProp(group.prefabs, pos, group.yOffset, scale, addColliders: true);
         }
     }
 
@@ -215,7 +215,7 @@ public class MapGenerator : MonoBehaviour
             foreach (var col in inst.GetComponentsInChildren<Collider>(true))
                 Destroy(col);
         }
-        else
+        else if (addColliders)
         {
             EnsureColliders(inst);
         }

@@ -12,6 +12,7 @@ public class MusicManager : MonoBehaviour
     private AudioClip plinkoMusic;
 
     private Coroutine fadeRoutine;
+    private bool fadingOut;
 
     private void Awake()
     {
@@ -66,6 +67,7 @@ public class MusicManager : MonoBehaviour
     public void StopMusic()
     {
         if (fadeRoutine != null) StopCoroutine(fadeRoutine);
+        fadingOut = true;
         fadeRoutine = StartCoroutine(FadeOut());
     }
 
@@ -88,16 +90,19 @@ public class MusicManager : MonoBehaviour
         audioSource.volume = 0;
         audioSource.Stop();
         audioSource.clip = null;
+        fadingOut = false;
     }
 
     public void PlayMusic(AudioClip clip)
     {
         if (clip == null) return;
-        // No restart for the same clip, so reloading the shooter scene keeps the track position.
-        if (audioSource.clip == clip && audioSource.isPlaying) return; // Already playing
+        // No restart for the same clip, so reloading the shooter scene keeps the track position;
+        // a stop still fading out is replaced, or it would silence the track.
+        if (audioSource.clip == clip && audioSource.isPlaying && !fadingOut) return; // Already playing
 
         // Stops the running fade first so two coroutines never write volume at once.
         if (fadeRoutine != null) StopCoroutine(fadeRoutine);
+        fadingOut = false;
         fadeRoutine = StartCoroutine(FadeToNewTrack(clip));
     }
 

@@ -533,7 +533,7 @@ public class PlayerController : MonoBehaviour
         // Override tilt during strafe
         if (isStrafing)
         {
-            targetTilt = (strafeDirection == -transform.right) ? 10f : -10f;
+            targetTilt = (Vector3.Dot(strafeDirection, transform.right) < 0f) ? 10f : -10f;
         }
 
         // Smoothly lerp tilt
@@ -589,6 +589,8 @@ public class PlayerController : MonoBehaviour
         smoothCameraY = Mathf.Lerp(smoothCameraY, targetY, 12f * dt);
 
         Vector3 camPos = cameraTransform.localPosition;
+        // X is reset too, so last frame's shake offset does not carry over.
+        camPos.x = 0f;
         camPos.y = smoothCameraY;
         cameraTransform.localPosition = camPos;
 
@@ -922,7 +924,7 @@ public class PlayerController : MonoBehaviour
 
     void HandleFire()
     {
-        if (isReloading || Mouse.current == null || !Mouse.current.leftButton.isPressed) return;
+        if (isReloading || !fireHeld) return;
         // The cooldown only counts down while the button is held.
         fireCooldown -= Time.deltaTime;
         if (fireCooldown > 0f) return;

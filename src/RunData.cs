@@ -214,7 +214,7 @@ public class RunData : ScriptableObject
 
     public float GetCurrencyDropChance()
     {
-        return Mathf.Min(baseCurrencyDropChance + (round - 1) * 0.03f, 0.55f);
+        return Mathf.Min(baseCurrencyDropChance + (round - 1) * 0.03f, 1f);
     }
 
     public void UnlockWeapon(int index)

@@ -184,6 +184,12 @@ namespace UnityEngine
             routine.done = true;
             coroutines.Remove(routine);
         }
+
+        public void StopAllCoroutines()
+        {
+            foreach (Coroutine co in coroutines) co.done = true;
+            coroutines.Clear();
+        }
     }
 
     public sealed class Coroutine

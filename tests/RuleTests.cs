@@ -25,11 +25,11 @@ public class RuleTests
         Assert.False(data.Reload(9));
         Assert.Equal((9, 10), (data.currentAmmo, data.reserveAmmo));
 
-        data.baseCurrencyDropChance = 0.4f;
+        // The default base of 0.6 grows with the round, up to certainty.
         data.round = 3;
-        Assert.Equal(0.46f, data.GetCurrencyDropChance(), 4);
-        data.round = 10;
-        Assert.Equal(0.55f, data.GetCurrencyDropChance(), 4);
+        Assert.Equal(0.66f, data.GetCurrencyDropChance(), 4);
+        data.round = 20;
+        Assert.Equal(1f, data.GetCurrencyDropChance(), 4);
 
         data.TakeDamage(5);
         Assert.Equal(0, data.playerHealth);

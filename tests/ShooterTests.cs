@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -115,6 +116,11 @@ public class ShooterTests
         Play.Press("a");
         Play.Seconds(0.3f);
         Assert.True(x - player.transform.position.x > walk * 2f);
+
+        // A shake leaves the camera centred once it is over.
+        PlayerController.ShakeCamera(0.5f, 0.5f);
+        Play.Seconds(0.6f);
+        Assert.Equal(0f, Camera.main.transform.localPosition.x, 4);
     }
 
     [Fact]
@@ -129,7 +135,17 @@ public class ShooterTests
         Assert.True(Play.Until(() => run.score == 100, 0.5f));
         Assert.DoesNotContain("HEADSHOT!", Play.Texts());
         Assert.True(Play.Until(() => !enemy.gameObject.activeSelf, 3.5f));
+
+        // The Fire action from another binding, such as a gamepad trigger, shoots too.
+        PlayerController player = Play.Find<PlayerController>();
+        player.OnFire(Pressed(1f));
+        Assert.True(Play.Until(() => run.currentAmmo == 10, 0.5f));
+        player.OnFire(Pressed(0f));
     }
+
+    /// <summary>An action's value as the Input System hands it to a Send Messages receiver.</summary>
+    private static InputValue Pressed(float value) => (InputValue)Activator.CreateInstance(typeof(InputValue),
+        System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { value }, null);
 
     [Fact]
     public void WeaponAmmoReloadSwitchAndSpread()
@@ -279,11 +295,17 @@ public class ShooterTests
         boss.transform.position = new Vector3(0f, 0f, 5f);
         Assert.True(Play.Until(() => run.playerHealth == 2, 3f));
 
+        // Shot dead as its next smash begins, it neither lands the smash nor hops out of its sink.
         run.playerDamage = 100;
-        boss.transform.position = new Vector3(0f, 0f, 6f);
+        Assert.True(Play.Until(() => !Play.Field<bool>(boss, "isAttacking"), 2f));
+        Assert.True(Play.Until(() => Play.Field<bool>(boss, "isAttacking"), 4f));
         Fire(() => boss.IsDead());
+        Assert.True(boss.IsDead());
         Assert.Equal(3, run.plinkoBallsAvailable);
         Assert.Equal(500, run.score);
+        Play.Seconds(1f);
+        Assert.Equal(2, run.playerHealth);
+        Assert.True(boss.transform.position.y < -1f);
         Assert.True(Play.Until(() => Play.Texts().Contains("ROUND 5 COMPLETE"), 1f));
     }
 
@@ -298,6 +320,8 @@ public class ShooterTests
         // Playable area after MapGenerator's minimum: |x| <= 36, |z| <= 18.
         Assert.All(rocks, r => Assert.True(Mathf.Abs(r.x) < 36f && Mathf.Abs(r.z) < 18f));
         Assert.All(trees, t => Assert.True(Mathf.Abs(t.x) > 36f || Mathf.Abs(t.z) > 18f));
+        // The rock group leaves addColliders off, so no box is added over the stone's own collider.
+        Assert.All(Play.FindAll<Transform>().Where(t => t.name == "Rock(Clone)"), t => Assert.True(t.GetComponent<BoxCollider>() == null));
 
         Reload(run, 1);
         Assert.Equal(rocks, Props("Rock"));
