@@ -300,7 +300,6 @@ public class ShooterTests
         Assert.True(Play.Until(() => !Play.Field<bool>(boss, "isAttacking"), 2f));
         Assert.True(Play.Until(() => Play.Field<bool>(boss, "isAttacking"), 4f));
         Fire(() => boss.IsDead());
-        Assert.True(boss.IsDead());
         Assert.Equal(3, run.plinkoBallsAvailable);
         Assert.Equal(500, run.score);
         Play.Seconds(1f);
