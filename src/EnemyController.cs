@@ -485,8 +485,7 @@ public class EnemyController : MonoBehaviour
     private void SpawnHeadshotText()
     {
         GameObject textObj = new GameObject("HeadshotText");
-        // Reuses the 2.5 value as the label's height above the root.
-        textObj.transform.position = transform.position + Vector3.up * DamageModifierMultiplier;
+        textObj.transform.position = transform.position + Vector3.up * 2.5f;
         
         Canvas canvas = textObj.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.WorldSpace;
@@ -514,9 +513,8 @@ public class EnemyController : MonoBehaviour
         labelRect.offsetMax = Vector2.zero;
 
         // Add animator component
-        HeadshotTextAnimator animator = textObj.AddComponent<HeadshotTextAnimator>();
-        // Reuses the 1.5 value as the label's lifetime in seconds.
-        Destroy(textObj, HeadshotDamageMultiplier); // safety cleanup after 1.5 seconds
+        textObj.AddComponent<HeadshotTextAnimator>();
+        Destroy(textObj, 1.5f); // safety cleanup after 1.5 seconds
     }
 
     private IEnumerator DeathRoutine(bool wasHeadshot)

@@ -37,7 +37,7 @@ public class HeadshotTextAnimator : MonoBehaviour
         }
 
         // Scale punch in/out
-        float scale = Mathf.Lerp(RiseSpeed, 1f, Mathf.Min(t * 4f, 1f));
+        float scale = Mathf.Lerp(1.5f, 1f, Mathf.Min(t * 4f, 1f));
         transform.localScale = Vector3.one * 0.02f * scale;
     }
 }

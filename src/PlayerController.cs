@@ -254,7 +254,7 @@ public class PlayerController : MonoBehaviour
         float moveSpeed = baseMoveSpeed * smoothSpeedMultiplier;
 
         // Landing detection (immediate from airtime)
-        if (grounded && !wasGroundedLastFrame && airTime > SlideStaminaCost)
+        if (grounded && !wasGroundedLastFrame && airTime > 0.15f)
         {
             // Dip grows by 6 per second of airtime and caps at 3; for example 0.4 s in the air
             // gives a dip of 2.4.
@@ -524,7 +524,7 @@ public class PlayerController : MonoBehaviour
         float dt = Time.deltaTime;
 
         // Calculate target tilt from strafe input (4 degrees max)
-        float targetTilt = -moveInput.x * 4f;
+        float targetTilt = -moveInput.x * MaxTiltAngle;
         if (isSprinting)
         {
             targetTilt *= 1.2f; // Slightly increase tilt during sprint
@@ -540,7 +540,7 @@ public class PlayerController : MonoBehaviour
         currentTilt = Mathf.Lerp(currentTilt, targetTilt, 18f * dt);
 
         // Landing dip: decay
-        landingDip = Mathf.Lerp(landingDip, 0f, BobSpeed * dt);
+        landingDip = Mathf.Lerp(landingDip, 0f, 14f * dt);
 
         // FOV kick decay
         fovKick = Mathf.Lerp(fovKick, 0f, 10f * dt);
@@ -579,7 +579,7 @@ public class PlayerController : MonoBehaviour
 
         // Smoothly lerp camera height (slide drops, normal stays base)
         float smoothBase = isSliding ? SlideCameraY : CameraBaseY;
-        float dip = isSliding ? 0f : landingDip * SlideStaminaCost;
+        float dip = isSliding ? 0f : landingDip * 0.15f;
         float targetY = smoothBase + bobOffset - dip;
 
         // Don't let slide drop camera too low
