@@ -76,9 +76,9 @@ public class BossSpike : MonoBehaviour
             Vector3 to = playerGo.transform.position - transform.position;
             // The hit volume is an upright cylinder of radius hitRadius, from 0.5 below the spike
             // to hitHeight above it.
-            float horUnsq = new Vector2(to.x, to.z).magnitude;
+            float horizontalDistance = new Vector2(to.x, to.z).magnitude;
             float dy = to.y;
-            if (horUnsq < hitRadius && dy < hitHeight && dy > -0.5f)
+            if (horizontalDistance < hitRadius && dy < hitHeight && dy > -0.5f)
             {
                 // This freezes movement and blocks repeat damage during the 0.2 s before
                 // destruction.

@@ -171,13 +171,13 @@ public class MapGenerator : MonoBehaviour
 
         for (int i = 0; i < cnt; i++)
         {
-            float along01 = (i + 0.5f) * spacing + UnityEngine.Random.Range(-group.edgeJitter, group.edgeJitter);
+            float alongOffset = (i + 0.5f) * spacing + UnityEngine.Random.Range(-group.edgeJitter, group.edgeJitter);
             // Depth pushes props inward toward the play area; with depthJitter 4 and a pad of 5
             // they stay at least 1 unit outside the edge.
             float depth   = UnityEngine.Random.Range(0f, group.depthJitter);
 
             Vector3 pos = startPos
-                        + along  * along01
+                        + along  * alongOffset
                         + inward * depth;
 
             float scale = UnityEngine.Random.Range(group.scaleRange.x, group.scaleRange.y);

@@ -218,7 +218,7 @@ public class PlayerController : MonoBehaviour
         // Jump and sprint detection
         var kb = Keyboard.current;
         bool jumpPressed = kb != null && kb.spaceKey.wasPressedThisFrame;
-        bool slidPressed = kb != null && kb.leftCtrlKey.isPressed;
+        bool slidePressed = kb != null && kb.leftCtrlKey.isPressed;
         bool sprintHeld = kb != null && kb.leftShiftKey.isPressed;
 
         // Detect double-tap for air strafe
@@ -324,7 +324,7 @@ public class PlayerController : MonoBehaviour
             slideCooldownTimer -= dt;
 
         // Slide handling
-        if (!isStrafing && !isExhausted && slidPressed && grounded && !isSliding && slideCooldownTimer <= 0f && horizontalVelocity.magnitude > baseMoveSpeed * 0.3f)
+        if (!isStrafing && !isExhausted && slidePressed && grounded && !isSliding && slideCooldownTimer <= 0f && horizontalVelocity.magnitude > baseMoveSpeed * 0.3f)
         {
             isSliding = true;
             slideDirection = horizontalVelocity.normalized;
@@ -371,7 +371,7 @@ public class PlayerController : MonoBehaviour
 
             // The slide ends early when Ctrl is released or the player leaves the ground, not only
             // when the timer runs out.
-            if (slideTimer <= 0f || !slidPressed || !grounded)
+            if (slideTimer <= 0f || !slidePressed || !grounded)
             {
                 EndSlide();
             }
