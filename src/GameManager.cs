@@ -124,7 +124,7 @@ public class GameManager : MonoBehaviour
         LoadShooterScene();
     }
 
-    /// <summary>Called by PlayerHealth.Die() when health reaches 0.</summary>
+    /// <summary>Called by whatever hurts the player when health reaches 0.</summary>
     public void OnGameOver()
     {
         AudioManager.Play(AudioManager.SFX.GameOver);

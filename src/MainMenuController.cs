@@ -164,7 +164,6 @@ public class MainMenuController : MonoBehaviour
             GameObject terrainObj = Terrain.CreateTerrainGameObject(terrainData);
             terrainObj.name = "MenuTerrain";
             terrainObj.transform.position = new Vector3(-100, -1f, -100);
-            Terrain terrain = terrainObj.GetComponent<Terrain>();
             TerrainCollider terrainCollider = terrainObj.GetComponent<TerrainCollider>();
             if (terrainCollider != null)
             {
