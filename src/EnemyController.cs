@@ -8,8 +8,8 @@ using System.Collections;
 /// </summary>
 public class EnemyController : MonoBehaviour
 {
-    // Reach threshold: how close a zombie must get before despawning on contact.
     private const string EnemyPoolTag = "Enemy";
+    // Reach threshold: how close a zombie must get before despawning on contact.
     /// <summary>
     /// Compared against squared horizontal distance, so the reach radius is 1.5 units; changing the
     /// radius means squaring the new value here.
