@@ -43,15 +43,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            int n = Math.Min(data.Length, this.data.Length - start);
-            if (n <= 0) return false;
-            Array.Copy(this.data, start, data, 0, n);
-            return true;
-        }
-
         // Reads a RIFF/WAVE file: channels, rate and data size give the length; 16-bit PCM samples are kept as floats.
         internal static AudioClip FromWav(string name, byte[] bytes)
         {
